@@ -14,6 +14,7 @@ using System.Net.Http;
 
 namespace Handler_YH.CreateHandler
 {
+    using DBHelper = Zth.DB.DBHelper;
     /// <summary>
     /// Registered as the service create handler for YW_GCSBJSDJGC; CreatingHandle rejects a
     /// duplicate plan, then CreatedHandle pushes the plan and its items to the monitoring service.

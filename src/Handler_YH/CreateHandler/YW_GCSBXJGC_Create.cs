@@ -12,6 +12,7 @@ using Zth.DB;
 
 namespace Handler_YH.CreateHandler
 {
+    using DBHelper = Zth.DB.DBHelper;
     /// <summary>
     /// Service create handler for YW_GCSBXJGC patrol plans; same duplicate check and push as the
     /// spot-check handler, but to the inspection endpoint.

@@ -13,6 +13,7 @@ using Zth.DB;
 
 namespace Handler_YH.CreateHandler
 {
+    using DBHelper = Zth.DB.DBHelper;
     /// <summary>
     /// Service create handler for YW_GYSBJSDJGC process-equipment spot-check plans; sends to the
     /// same spot-check endpoint as the engineering handler, tagged 工艺设备类.

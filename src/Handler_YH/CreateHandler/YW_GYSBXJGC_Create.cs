@@ -8,7 +8,6 @@ using Handler;
 using Handler.Attribute;
 using Handler.CreateHandler;
 using Zth.DB;
-using DBHelper = Zth.DB.DBHelper;
 using MesEF;
 using Handler_YH.Models;
 
@@ -17,6 +16,7 @@ using Newtonsoft.Json;
 
 namespace Handler_YH.CreateHandler
 {
+    using DBHelper = Zth.DB.DBHelper;
     /// <summary>
     /// Registered for the YW_GYSBXJGC type: CreatingHandle runs before the records are saved and
     /// can refuse them, and CreatedHandle runs after they are saved to push the device to the

@@ -15,6 +15,7 @@ using Handler_YH.Models;
 using Newtonsoft.Json;
 namespace Handler_YH.UpdateHandler
 {
+    using DBHelper = Zth.DB.DBHelper;
     /// <summary>
     /// Runs when a YW_GYSBJSDJGC record is updated. The before-save check rejects moving a plan
     /// onto a device that already has one, and the after-save step pushes the saved plan to the

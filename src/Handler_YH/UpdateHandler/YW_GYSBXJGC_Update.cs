@@ -15,6 +15,7 @@ using Handler_YH.Models;
 using Newtonsoft.Json;
 namespace Handler_YH.UpdateHandler
 {
+    using DBHelper = Zth.DB.DBHelper;
     /// <summary>
     /// Patrol-inspection counterpart of the spot-check handler. It uses the same device duplicate
     /// rule and the same payload shape, but posts to the inspection endpoint.
