@@ -90,7 +90,6 @@ namespace MesEF
         public string XX { get; set; }
         public string CKBZ { get; set; }
         public string SBXJYD { get; set; }
-        public string DJJSLE { get; set; }
         public JC_ItemType JC_ItemType { get; set; }
         public JC_DJJXLX JC_DJJXLX { get; set; }
     }

@@ -204,7 +204,7 @@ namespace Handler_YH.CreateHandler
                     para.deviceInfoItem = deviceInfoItemStr;
 
                     HttpClientHelper httpHelper = new HttpClientHelper();
-                    String url = "http://panorama.example:10012/api/Interface/CreateSpotDevice";
+                    String url = System.Configuration.ConfigurationManager.AppSettings["PanoramaUrl"] + "/api/Interface/CreateSpotDevice";
 
                     string httpResults = "200";                    
 

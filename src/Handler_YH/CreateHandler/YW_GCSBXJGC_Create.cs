@@ -174,7 +174,7 @@ namespace Handler_YH.CreateHandler
                     para.deviceInfoItem = deviceInfoItemStr;
 
                     HttpClientHelper httpHelper = new HttpClientHelper();
-                    String url = "http://panorama.example:10012/api/Interface/CreateInspectionDevice";
+                    String url = System.Configuration.ConfigurationManager.AppSettings["PanoramaUrl"] + "/api/Interface/CreateInspectionDevice";
 
                     string httpResults = "200";
                     string parameter = JsonConvert.SerializeObject(para);

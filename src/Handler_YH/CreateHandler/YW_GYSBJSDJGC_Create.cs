@@ -154,10 +154,8 @@ namespace Handler_YH.CreateHandler
                             {
                                 tempObj.ItemType = yw_gysbjsnr.JC_ItemType.Remarks;
                             }
-                            // Guarded on DJJSLE but reads JC_DJJXLX, so a null JC_DJJXLX with
-                            // DJJSLE set throws and, being swallowed, nothing is sent. Unlike the
-                            // engineering handler, ItemName is not overwritten later.
-                            if (yw_gysbjsnr.DJJSLE != null)
+                            // Unlike the engineering handler, ItemName is not overwritten later.
+                            if (yw_gysbjsnr.JC_DJJXLX != null)
                             {
                                 tempObj.ItemName = yw_gysbjsnr.JC_DJJXLX.DJJXLX_MC;
                             }
@@ -188,7 +186,7 @@ namespace Handler_YH.CreateHandler
                     para.deviceInfoItem = deviceInfoItemStr;
 
                     HttpClientHelper httpHelper = new HttpClientHelper();
-                    String url = "http://panorama.example:10012/api/Interface/CreateSpotDevice";
+                    String url = System.Configuration.ConfigurationManager.AppSettings["PanoramaUrl"] + "/api/Interface/CreateSpotDevice";
 
                     string httpResults = "200";
                     string parameter = JsonConvert.SerializeObject(para);

@@ -172,7 +172,7 @@ namespace Handler_YH.CreateHandler
 
 
                     HttpClientHelper post = new HttpClientHelper();
-                    string url = "http://203.0.113.13:10012/api/Interface/CreateInspectionDevice";
+                    string url = System.Configuration.ConfigurationManager.AppSettings["PanoramaUrl"] + "/api/Interface/CreateInspectionDevice";
                     string result = "200";
 
                     string para1 = JsonConvert.SerializeObject(para);

@@ -166,7 +166,7 @@ namespace Handler_YH.UpdateHandler
                 para.deviceInfo = deviceInfo;
                 para.deviceInfoItem = deviceInfoItem;
                 HttpClientHelper http = new HttpClientHelper();
-                string url = "http://203.0.113.13:10012/api/Interface/UpdateInspectionDevice";
+                string url = System.Configuration.ConfigurationManager.AppSettings["PanoramaUrl"] + "/api/Interface/UpdateInspectionDevice";
                 string result = "200";
                 string json = JsonConvert.SerializeObject(para);
                 // The response in result is not inspected.

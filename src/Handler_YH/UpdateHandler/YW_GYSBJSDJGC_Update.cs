@@ -228,7 +228,7 @@ namespace Handler_YH.UpdateHandler
                 para.deviceInfo = deviceInfoJson;
                 para.deviceInfoItem = deviceInfoItemsJson;
                 HttpClientHelper httpClientHelper = new HttpClientHelper();
-                string url = "http://203.0.113.13:10012/api/Interface/UpdateSpotDevice";
+                string url = System.Configuration.ConfigurationManager.AppSettings["PanoramaUrl"] + "/api/Interface/UpdateSpotDevice";
                 string codeStutes = "200";
                 string postData = JsonConvert.SerializeObject(para);
                 // The status code and the response body are not examined. A rejected request looks

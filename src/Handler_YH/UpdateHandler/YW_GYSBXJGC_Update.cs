@@ -194,7 +194,7 @@ namespace Handler_YH.UpdateHandler
                 para.deviceInfo = deviceInfoJson;
                 para.deviceInfoItem = deviceInfoItemsJson;
                 HttpClientHelper httpClientHelper = new HttpClientHelper();
-                string url = "http://203.0.113.13:10012/api/Interface/UpdateInspectionDevice";
+                string url = System.Configuration.ConfigurationManager.AppSettings["PanoramaUrl"] + "/api/Interface/UpdateInspectionDevice";
                 string codeStutes = "200";
                 string postData = JsonConvert.SerializeObject(para);
                 // The response is ignored, and exceptions are caught below, so the sync is best
