@@ -16,12 +16,7 @@ namespace Handler.Tests
 
         public SqlServerStandIn()
         {
-            var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(folder.FullName, "stubs", "SqlServer", "bin")))
-            {
-                folder = folder.Parent;
-            }
-            string server = Directory.GetFiles(Path.Combine(folder.FullName, "stubs", "SqlServer", "bin"), "SqlServer.dll", SearchOption.AllDirectories)
+            string server = Directory.GetFiles(Checkout.Folder("stubs", "SqlServer", "bin"), "SqlServer.dll", SearchOption.AllDirectories)
                 .OrderByDescending(File.GetLastWriteTimeUtc).First();
             process = Process.Start(new ProcessStartInfo("dotnet", "\"" + server + "\" " + Port) { UseShellExecute = false, RedirectStandardOutput = true });
             for (int i = 0; i < 100; i++)
@@ -42,6 +37,20 @@ namespace Handler.Tests
         {
             process.Kill();
             process.WaitForExit();
+        }
+    }
+
+    internal static class Checkout
+    {
+        /// <summary>A folder of this checkout, found upwards from the tests' bin folder.</summary>
+        public static string Folder(params string[] parts)
+        {
+            var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(folder.FullName, Path.Combine(parts))))
+            {
+                folder = folder.Parent;
+            }
+            return Path.Combine(folder.FullName, Path.Combine(parts));
         }
     }
 
