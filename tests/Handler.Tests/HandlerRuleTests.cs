@@ -18,6 +18,13 @@ namespace Handler.Tests
             this.panorama = panorama;
         }
 
+        /// <summary>The eight handlers: each plan type, created (true) and updated (false).</summary>
+        public static readonly TheoryData<string, bool> EveryHandler = new TheoryData<string, bool>
+        {
+            { "YW_GCSBJSDJGC", true }, { "YW_GCSBXJGC", true }, { "YW_GYSBJSDJGC", true }, { "YW_GYSBXJGC", true },
+            { "YW_GCSBJSDJGC", false }, { "YW_GCSBXJGC", false }, { "YW_GYSBJSDJGC", false }, { "YW_GYSBXJGC", false }
+        };
+
         /// <summary>Runs the after-save step of one handler on a plan with these items and returns the items pushed.</summary>
         JArray Push(string entity, bool create, params JObject[] items)
         {
@@ -51,14 +58,7 @@ namespace Handler.Tests
         }
 
         [Theory]
-        [InlineData("YW_GCSBJSDJGC", true)]
-        [InlineData("YW_GCSBXJGC", true)]
-        [InlineData("YW_GYSBJSDJGC", true)]
-        [InlineData("YW_GYSBXJGC", true)]
-        [InlineData("YW_GCSBJSDJGC", false)]
-        [InlineData("YW_GCSBXJGC", false)]
-        [InlineData("YW_GYSBJSDJGC", false)]
-        [InlineData("YW_GYSBXJGC", false)]
+        [MemberData(nameof(EveryHandler))]
         public void ShiftListAndItemTypeFollowTheFlags(string entity, bool create)
         {
             JArray items = Push(entity, create,
@@ -87,14 +87,7 @@ namespace Handler.Tests
         }
 
         [Theory]
-        [InlineData("YW_GCSBJSDJGC", true)]
-        [InlineData("YW_GCSBXJGC", true)]
-        [InlineData("YW_GYSBJSDJGC", true)]
-        [InlineData("YW_GYSBXJGC", true)]
-        [InlineData("YW_GCSBJSDJGC", false)]
-        [InlineData("YW_GCSBXJGC", false)]
-        [InlineData("YW_GYSBJSDJGC", false)]
-        [InlineData("YW_GYSBXJGC", false)]
+        [MemberData(nameof(EveryHandler))]
         public void BeforeSaveWithoutDbhIsRefused(string entity, bool create)
         {
             object plan = Activator.CreateInstance(Platform.MesType(entity));
