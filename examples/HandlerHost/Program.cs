@@ -56,7 +56,8 @@ namespace HandlerHost
             IList<object> items = ((JArray)save["Items"] ?? new JArray()).Select(i => i.ToObject(itemType)).ToList();
             var datas = new List<object> { plan };
             var allDatas = new Dictionary<Type, IList<object>> { { planType, datas }, { itemType, items } };
-            string planId = (string)planType.GetProperty("Id").GetValue(plan);
+            PropertyInfo id = planType.GetProperty("Id");
+            string planId = (string)id.GetValue(plan);
             Console.WriteLine((create ? "create " : "update ") + name + " " + planId);
 
             List<IHandler> handlers = plugin.GetTypes()
@@ -94,7 +95,7 @@ namespace HandlerHost
                 foreignKey.SetValue(item, planId);
             }
             IList plans = EntitySet(dbh, name), storedItems = EntitySet(dbh, name + "_NR");
-            foreach (object old in plans.Cast<object>().Where(p => Equals(planType.GetProperty("Id").GetValue(p), planId)).ToList())
+            foreach (object old in plans.Cast<object>().Where(p => Equals(id.GetValue(p), planId)).ToList())
             {
                 plans.Remove(old);
             }

@@ -37,7 +37,12 @@ namespace SqlServer
         public string Procedure()
         {
             ushort length = UInt16();
-            string name = length == 0xFFFF ? (UInt16() == 10 ? "sp_executesql" : "procedure " + BitConverter.ToUInt16(data, at - 2)) : Unicode(length);
+            string name = length != 0xFFFF ? Unicode(length) : null;
+            if (name == null)
+            {
+                ushort id = UInt16();
+                name = id == 10 ? "sp_executesql" : "procedure " + id;
+            }
             UInt16(); // option flags
             return name;
         }

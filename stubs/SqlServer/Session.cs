@@ -15,7 +15,7 @@ namespace SqlServer
     {
         const byte SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06, Login7 = 0x10, TransactionManager = 0x0E, PreLogin = 0x12;
         static long transactions;
-        /// <summary>One open connection a database keeps its shared in-memory SQLite database alive.</summary>
+        /// <summary>One connection per database, kept open so that its shared in-memory SQLite database lives on.</summary>
         static readonly ConcurrentDictionary<string, SqliteConnection> Databases = new ConcurrentDictionary<string, SqliteConnection>();
 
         readonly Stream stream;

@@ -32,8 +32,7 @@ namespace SqlServer
 
         void BVarChar(string s)
         {
-            w.Write((byte)s.Length);
-            w.Write(Encoding.Unicode.GetBytes(s));
+            w.Write(BVarCharBytes(s));
         }
 
         static byte[] BVarCharBytes(string s)
