@@ -13,9 +13,6 @@ namespace Handler_RENTELIO
         {
             try
             {
-                // This also issues a forms-authentication ticket under strName as a non-persistent
-                // session cookie, separate from the value cookie added below.
-                FormsAuthentication.SetAuthCookie(strName, false);
                 HttpCookie Cookie = new HttpCookie(strName);
                 // strDay is a number of days from now; zero or a negative value gives a cookie
                 // that is already expired.

@@ -21,14 +21,14 @@ namespace Handler.Tests
         }
 
         [Fact]
-        public void SetCookieSendsTheValueAndTheFormsTicket()
+        public void SetCookieSendsTheValueAndNoFormsTicket()
         {
             Response response = Request("op=set&name=user&value=alice&days=7");
             Assert.Equal("True", response.Body);
             string value = response.SetCookies.Single(c => c.StartsWith("user="));
             Assert.StartsWith("user=alice;", value);
             Assert.InRange(Expires(value), DateTime.UtcNow.AddDays(7).AddMinutes(-5), DateTime.UtcNow.AddDays(7).AddMinutes(5));
-            Assert.Contains(response.SetCookies, c => c.StartsWith(".COOKIEWEB=") && c.Length > 20);
+            Assert.DoesNotContain(response.SetCookies, c => c.StartsWith(".COOKIEWEB="));
         }
 
         [Fact]
