@@ -150,7 +150,6 @@ namespace Handler_RENTELIO
         /// </summary>
         public static bool ExecuteTrasaction(string sqlStr, SqlParameter[] paras)
         {
-            // The connection is never closed or disposed on any path of this method.
             SqlConnection conn = null;
             
             bool result = true;
@@ -185,6 +184,11 @@ namespace Handler_RENTELIO
                 result = false;
                 throw ex;
             }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
+            }
             return result;
         }
 
@@ -216,9 +220,10 @@ namespace Handler_RENTELIO
             }
             catch (Exception ex)
             {
-                // If getConn or Open failed, trans is still null, and this line throws a
-                // NullReferenceException that hides the original error.
-                trans.Rollback();
+                if (trans != null)
+                {
+                    trans.Rollback();
+                }
                 throw ex;
             }
             finally
