@@ -10,10 +10,9 @@ namespace Handler_YH.Helper
     /// </summary>
     public class HttpClientHelper
     {
-        private HttpClient httpClient;
+        private static readonly HttpClient httpClient = new HttpClient();
         public HttpClientHelper()
         {
-            httpClient = new HttpClient();
         }
         public void GetNoResult(string url)
         {
@@ -81,10 +80,9 @@ namespace Handler_YH.Helper
         public T GetResponse<T>(string url) where T : class, new()
         {
             T item = default(T);
-            // This adds to the shared client's default headers, so every call adds another Accept
-            // entry that stays on later requests.
-            httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-            HttpResponseMessage response = httpClient.GetAsync(url).Result;
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, url);
+            request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            HttpResponseMessage response = httpClient.SendAsync(request).Result;
             if (response.IsSuccessStatusCode)
             {
                 //反序列化返回对象
@@ -105,8 +103,9 @@ namespace Handler_YH.Helper
         public string GetResponse(string url,out string statusCode)
         {
             string result = string.Empty;
-            httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-            HttpResponseMessage response = httpClient.GetAsync(url).Result;
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, url);
+            request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            HttpResponseMessage response = httpClient.SendAsync(request).Result;
             statusCode = response.StatusCode.ToString();
             if (response.IsSuccessStatusCode)
             {
