@@ -292,13 +292,13 @@ namespace Handler_YH
                 mycon = getConn();
                 mycon.Open();
                 myTrans = mycon.BeginTransaction();
-                SqlCommand mm = new SqlCommand(sqlStr, mycon, myTrans);
-                mm.Parameters.AddRange(paras);
-                int mmj = mm.ExecuteNonQuery();
+                SqlCommand comm = new SqlCommand(sqlStr, mycon, myTrans);
+                comm.Parameters.AddRange(paras);
+                int num = comm.ExecuteNonQuery();
                 // The commit happens only when at least one row is reported. Zero rows, -1 (for
                 // example under SET NOCOUNT ON) or any exception all roll back and return false,
                 // and the caller cannot tell these cases apart.
-                if (mmj > 0)
+                if (num > 0)
                 {
                     myTrans.Commit();
                     b = true;
