@@ -36,12 +36,12 @@ namespace Handler_YH.UpdateHandler
             YW_GCSBJSDJGC main = mainData as YW_GCSBJSDJGC;
 
             // modelItem is the stored row and still holds the device from before this edit.
-            // melogItems is any plan already pointing at the requested device.
+            // deviceItem is any plan already pointing at the requested device.
             YW_GCSBJSDJGC modelItem = dbh.Entities.YW_GCSBJSDJGC.FirstOrDefault(e => e.Id == main.Id);
-             var  melogItems= dbh.Entities.YW_GCSBJSDJGC.FirstOrDefault(e => e.GCSB_Id == main.GCSB_Id);
+             var  deviceItem= dbh.Entities.YW_GCSBJSDJGC.FirstOrDefault(e => e.GCSB_Id == main.GCSB_Id);
              // The edit is refused only when it moves the plan to a different device that already
              // has a plan. Edits that keep the device always pass.
-             if (modelItem.GCSB_Id != main.GCSB_Id && melogItems != null)
+             if (modelItem.GCSB_Id != main.GCSB_Id && deviceItem != null)
             {
                 throw new Exception(string.Format("该点检设备已经设置巡检项目,请到查询页面选择该设备并进行修改!"));
             }

@@ -35,13 +35,13 @@ namespace Handler_YH.UpdateHandler
             Zth.DB.DBHelper dbh = (Context.Context["dbh"] as Zth.DB.DBHelper);
             YW_GCSBXJGC main = mainData as YW_GCSBXJGC;
 
-            // modelItem is the stored row with the device from before this edit. melogItems is any
+            // modelItem is the stored row with the device from before this edit. deviceItem is any
             // plan already on the requested device.
             YW_GCSBXJGC modelItem = dbh.Entities.YW_GCSBXJGC.FirstOrDefault(e => e.Id == main.Id);
-            var melogItems = dbh.Entities.YW_GCSBXJGC.FirstOrDefault(e => e.GCSB_Id == main.GCSB_Id);
+            var deviceItem = dbh.Entities.YW_GCSBXJGC.FirstOrDefault(e => e.GCSB_Id == main.GCSB_Id);
             // The edit is refused only when it moves the plan to another device that already has a
             // plan. Keeping the device always passes.
-            if (modelItem.GCSB_Id!= main.GCSB_Id&&melogItems!=null)
+            if (modelItem.GCSB_Id!= main.GCSB_Id&&deviceItem!=null)
             {
                 throw new Exception(string.Format("该巡检设备已经设置巡检项目,请到查询页面选择该设备并进行修改!"));
             }
@@ -71,15 +71,15 @@ namespace Handler_YH.UpdateHandler
             string deviceId = main.GCSB_Id;
             DeviceInfo di = new DeviceInfo();
             // If no plan is found for the device, di keeps its defaults.
-            YW_GCSBXJGC GSDJGC = dbh.Entities.YW_GCSBXJGC.FirstOrDefault(e => e.GCSB_Id == deviceId);
+            YW_GCSBXJGC GSXJGC = dbh.Entities.YW_GCSBXJGC.FirstOrDefault(e => e.GCSB_Id == deviceId);
             YW_GCSBXX gcsbxx = dbh.Entities.YW_GCSBXX.FirstOrDefault(e => e.Id == deviceId);
             // Any failure while building or posting is dropped, and the update still returns true.
             try
             {
-                if (GSDJGC != null)
+                if (GSXJGC != null)
                 {
                     di.DeviceType = "工程设备类";
-                    di.DeviceCode = GSDJGC.GCSB_BM;
+                    di.DeviceCode = GSXJGC.GCSB_BM;
                     di.DeviceInfo1 = string.Empty;
                     if (gcsbxx.Id == main.GCSB_Id)
                     {

@@ -46,11 +46,11 @@ namespace Handler_YH.UpdateHandler
             YW_GYSBJSDJGC main = mainData as YW_GYSBJSDJGC;
             // The stored row as it was before this edit. The comparison below needs it to tell
             // whether the device was changed.
-            YW_GYSBJSDJGC selectHei = dbh.Entities.YW_GYSBJSDJGC.FirstOrDefault(e => e.Id == main.Id);
+            YW_GYSBJSDJGC selectOld = dbh.Entities.YW_GYSBJSDJGC.FirstOrDefault(e => e.Id == main.Id);
             YW_GYSBJSDJGC select = dbh.Entities.YW_GYSBJSDJGC.FirstOrDefault(e => e.GYSB_Id == main.GYSB_Id);
             // The duplicate check only runs when the device has changed. Keeping the same device
             // is allowed even though the query above finds this very row.
-            if (selectHei.GYSB_Id != main.GYSB_Id)
+            if (selectOld.GYSB_Id != main.GYSB_Id)
             {
                 if (select != null)
                 {

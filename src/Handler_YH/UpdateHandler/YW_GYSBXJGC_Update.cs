@@ -39,9 +39,9 @@ namespace Handler_YH.UpdateHandler
             YW_GYSBXJGC main = mainData as YW_GYSBXJGC;
             // The stored row before this edit. The duplicate check below runs only when the device
             // differs from this row's device.
-            YW_GYSBXJGC selectHei = dbh.Entities.YW_GYSBXJGC.FirstOrDefault(e => e.Id == main.Id);
+            YW_GYSBXJGC selectOld = dbh.Entities.YW_GYSBXJGC.FirstOrDefault(e => e.Id == main.Id);
             YW_GYSBXJGC select = dbh.Entities.YW_GYSBXJGC.FirstOrDefault(e => e.GYSB_Id == main.GYSB_Id);
-            if (selectHei.GYSB_Id != main.GYSB_Id)
+            if (selectOld.GYSB_Id != main.GYSB_Id)
             {
                 if (select != null)
                 {
