@@ -43,7 +43,7 @@ namespace Handler_YH.CreateHandler
                     {
                         return true;
                     }
-                    IList<object> gysbj = null; //点检工程设备实体
+                    IList<object> gcsbj = null; //点检工程设备实体
                     IList<object> djNR = null; //点检内容
 
                     if (!((IDictionary<string, object>)Context.Context).ContainsKey("dbh"))
@@ -54,7 +54,7 @@ namespace Handler_YH.CreateHandler
                     //获取CreatingHandle中的datas值
                     if (allDatas.ContainsKey(typeof(YW_GCSBJSDJGC)))
                     {
-                        gysbj = allDatas[typeof(YW_GCSBJSDJGC)];
+                        gcsbj = allDatas[typeof(YW_GCSBJSDJGC)];
                     }
 
                     //获取CreatingHandle中点检项目集合
@@ -66,38 +66,38 @@ namespace Handler_YH.CreateHandler
                     DBHelper dbh = ((IDictionary<string, object>)Context.Context)["dbh"] as DBHelper;
                     // Only the first plan in the batch is sent; any further plans in allDatas are
                     // ignored.
-                    YW_GCSBJSDJGC yw_gysbjsdjgc = gysbj[0] as YW_GCSBJSDJGC;
-                    YW_GCSBXX yw_gysbtz = yw_gysbjsdjgc.YW_GCSBXX;
+                    YW_GCSBJSDJGC yw_gcsbjsdjgc = gcsbj[0] as YW_GCSBJSDJGC;
+                    YW_GCSBXX yw_gcsbxx = yw_gcsbjsdjgc.YW_GCSBXX;
 
-                    String sourceId = yw_gysbjsdjgc.Id;//点检数据内部id
-                    String deviceId = yw_gysbjsdjgc.GCSB_Id;//设备Id                 
+                    String sourceId = yw_gcsbjsdjgc.Id;//点检数据内部id
+                    String deviceId = yw_gcsbjsdjgc.GCSB_Id;//设备Id                 
 
                     DeviceInfo deviceInfo = new DeviceInfo();
 
                     deviceInfo.DeviceType = "工程设备类";
-                    deviceInfo.DeviceCode = yw_gysbjsdjgc.GCSB_BM;
+                    deviceInfo.DeviceCode = yw_gcsbjsdjgc.GCSB_BM;
                     // The name is taken only when the navigation entity matches GCSB_Id; otherwise
                     // DeviceName stays null.
-                    if (yw_gysbtz.Id == yw_gysbjsdjgc.GCSB_Id)
+                    if (yw_gcsbxx.Id == yw_gcsbjsdjgc.GCSB_Id)
                     {
-                        deviceInfo.DeviceName = yw_gysbtz.GCSBXX_MC;                        
+                        deviceInfo.DeviceName = yw_gcsbxx.GCSBXX_MC;                        
                     }
                     // Each present part ends with ";", e.g. code A1 and model M2 give
                     // "设备编码:A1;设备型号:M2;".
                     deviceInfo.DeviceInfo1 = string.Empty;
-                    if (!String.IsNullOrEmpty(yw_gysbjsdjgc.GCSB_BM))
+                    if (!String.IsNullOrEmpty(yw_gcsbjsdjgc.GCSB_BM))
                     {
-                        deviceInfo.DeviceInfo1 += "设备编码:" + yw_gysbjsdjgc.GCSB_BM + ";";
+                        deviceInfo.DeviceInfo1 += "设备编码:" + yw_gcsbjsdjgc.GCSB_BM + ";";
                     }
                     // The test is on the navigation name but the appended text uses DeviceName, so
                     // on an Id mismatch this writes "设备名称:;".
-                    if (!string.IsNullOrEmpty(yw_gysbtz.GCSBXX_MC))
+                    if (!string.IsNullOrEmpty(yw_gcsbxx.GCSBXX_MC))
                     {
                         deviceInfo.DeviceInfo1 +="设备名称:"+deviceInfo.DeviceName+";";
                     }
-                    if (!string.IsNullOrEmpty(yw_gysbjsdjgc.GCSB_GGXH))
+                    if (!string.IsNullOrEmpty(yw_gcsbjsdjgc.GCSB_GGXH))
                     {
-                        deviceInfo.DeviceInfo1 += "设备型号:" + yw_gysbjsdjgc.GCSB_GGXH + ";";
+                        deviceInfo.DeviceInfo1 += "设备型号:" + yw_gcsbjsdjgc.GCSB_GGXH + ";";
                     }
 
                     String deviceInfoStr = JsonConvert.SerializeObject(deviceInfo);
@@ -110,7 +110,7 @@ namespace Handler_YH.CreateHandler
                         foreach (var p in djNR)
                         {                            
                             //增加点检项目数据
-                            MesEF.YW_GCSBJSDJGC_NR yw_gysbjsnr = p as MesEF.YW_GCSBJSDJGC_NR;
+                            MesEF.YW_GCSBJSDJGC_NR yw_gcsbjsnr = p as MesEF.YW_GCSBJSDJGC_NR;
                             DeviceInfo_Item tempObj = new DeviceInfo_Item();                            
 
                             // Shift flags are joined in fixed order 班前, 班中, 班后, 交接班 with commas;
@@ -118,31 +118,31 @@ namespace Handler_YH.CreateHandler
                             // string and later ones are appended.
                             string categoryType = string.Empty;
 
-                            if (yw_gysbjsnr.SFBQJC == true)
+                            if (yw_gcsbjsnr.SFBQJC == true)
                             {
                                 categoryType = "班前";
                             }
-                            if (categoryType != "" && yw_gysbjsnr.SFBZJC == true)
+                            if (categoryType != "" && yw_gcsbjsnr.SFBZJC == true)
                             {
                                 categoryType += ",班中";
                             }
-                            if (categoryType == "" && yw_gysbjsnr.SFBZJC == true)
+                            if (categoryType == "" && yw_gcsbjsnr.SFBZJC == true)
                             {
                                 categoryType = "班中";
                             }
-                            if (categoryType != "" && yw_gysbjsnr.SFBHJC == true)
+                            if (categoryType != "" && yw_gcsbjsnr.SFBHJC == true)
                             {
                                 categoryType += ",班后";
                             }
-                            if (categoryType == "" && yw_gysbjsnr.SFBHJC == true)
+                            if (categoryType == "" && yw_gcsbjsnr.SFBHJC == true)
                             {
                                 categoryType = "班后";
                             }
-                            if (categoryType != "" && yw_gysbjsnr.SFJJBJC == true)
+                            if (categoryType != "" && yw_gcsbjsnr.SFJJBJC == true)
                             {
                                 categoryType += ",交接班";
                             }
-                            if (categoryType == "" && yw_gysbjsnr.SFJJBJC == true)
+                            if (categoryType == "" && yw_gcsbjsnr.SFJJBJC == true)
                             {
                                 categoryType = "交接班";
                             }
@@ -154,42 +154,42 @@ namespace Handler_YH.CreateHandler
                                 categoryType = "其他";
                             }
                             tempObj.CategoryType = categoryType;
-                            tempObj.SourceId = yw_gysbjsnr.Id;                            
+                            tempObj.SourceId = yw_gcsbjsnr.Id;                            
 
-                            JC_ItemType jcItemType = yw_gysbjsnr.JC_ItemType;
-                            JC_DJJXLX  jcDJJXLX = yw_gysbjsnr.JC_DJJXLX;
+                            JC_ItemType jcItemType = yw_gcsbjsnr.JC_ItemType;
+                            JC_DJJXLX  jcDJJXLX = yw_gcsbjsnr.JC_DJJXLX;
 
                             // A missing item type falls back to "dx"; otherwise the type's Remarks
                             // is sent as is.
-                            if (yw_gysbjsnr.JC_ItemType == null)
+                            if (yw_gcsbjsnr.JC_ItemType == null)
                             {
                                 tempObj.ItemType = "dx";
                             }
                             else
                             {
-                                tempObj.ItemType = yw_gysbjsnr.JC_ItemType.Remarks;
+                                tempObj.ItemType = yw_gcsbjsnr.JC_ItemType.Remarks;
                             }
-                            if (yw_gysbjsnr.JC_DJJXLX != null)
+                            if (yw_gcsbjsnr.JC_DJJXLX != null)
                             {
-                                tempObj.ItemName = yw_gysbjsnr.JC_DJJXLX.DJJXLX_MC;
+                                tempObj.ItemName = yw_gcsbjsnr.JC_DJJXLX.DJJXLX_MC;
                             }                            
 
                             // The limits text starts with ";" only when an upper limit exists,
                             // e.g. CKBZ "正常", SX 10, XX 2 gives "正常;上限:10;下限:2;".
                             string upperlowerMessage = string.Empty;
-                            if (!string.IsNullOrEmpty(yw_gysbjsnr.SX))
+                            if (!string.IsNullOrEmpty(yw_gcsbjsnr.SX))
                             {
-                                upperlowerMessage = upperlowerMessage + ";上限:" + yw_gysbjsnr.SX+";";
+                                upperlowerMessage = upperlowerMessage + ";上限:" + yw_gcsbjsnr.SX+";";
                             }
-                            if (!string.IsNullOrEmpty(yw_gysbjsnr.XX))
+                            if (!string.IsNullOrEmpty(yw_gcsbjsnr.XX))
                             {
-                                upperlowerMessage = upperlowerMessage + "下限:" + yw_gysbjsnr.XX + ";";
+                                upperlowerMessage = upperlowerMessage + "下限:" + yw_gcsbjsnr.XX + ";";
                             }                            
-                            tempObj.ItemMethod = yw_gysbjsnr.CKBZ+upperlowerMessage;
+                            tempObj.ItemMethod = yw_gcsbjsnr.CKBZ+upperlowerMessage;
                             // Overwrites the ItemName set from JC_DJJXLX above, so SBXJYD is what
                             // is sent.
-                            tempObj.ItemName = yw_gysbjsnr.SBXJYD;
-                            tempObj.ItemDesc = yw_gysbjsnr.SBXJYD;
+                            tempObj.ItemName = yw_gcsbjsnr.SBXJYD;
+                            tempObj.ItemDesc = yw_gcsbjsnr.SBXJYD;
                             deviceInfoItemList.Add(tempObj);
                         }
                     }

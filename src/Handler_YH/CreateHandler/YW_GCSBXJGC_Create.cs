@@ -38,7 +38,7 @@ namespace Handler_YH.CreateHandler
                     {
                         return true;
                     }
-                    IList<object> gysbj = null; //巡检设备实体
+                    IList<object> gcsbj = null; //巡检设备实体
                     IList<object> xjNR = null; //巡检内容
 
                     if (!((IDictionary<string, object>)Context.Context).ContainsKey("dbh"))
@@ -49,7 +49,7 @@ namespace Handler_YH.CreateHandler
                     //获取CreatingHandle中的datas值
                     if (allDatas.ContainsKey(typeof(YW_GCSBXJGC)))
                     {
-                        gysbj = allDatas[typeof(YW_GCSBXJGC)];
+                        gcsbj = allDatas[typeof(YW_GCSBXJGC)];
                     }
 
                     //获取CreatingHandle中巡检项目集合
@@ -60,36 +60,36 @@ namespace Handler_YH.CreateHandler
 
                     DBHelper dbh = ((IDictionary<string, object>)Context.Context)["dbh"] as DBHelper;
                     // Only the first plan in the batch is sent.
-                    YW_GCSBXJGC yw_gysbxjgc = gysbj[0] as YW_GCSBXJGC;
-                    YW_GCSBXX yw_gysbtz = yw_gysbxjgc.YW_GCSBXX;
+                    YW_GCSBXJGC yw_gcsbxjgc = gcsbj[0] as YW_GCSBXJGC;
+                    YW_GCSBXX yw_gcsbxx = yw_gcsbxjgc.YW_GCSBXX;
 
-                    String sourceId = yw_gysbxjgc.Id;//巡检数据内部id
-                    String deviceId = yw_gysbxjgc.GCSB_Id;//设备Id                 
+                    String sourceId = yw_gcsbxjgc.Id;//巡检数据内部id
+                    String deviceId = yw_gcsbxjgc.GCSB_Id;//设备Id                 
 
                     DeviceInfo deviceInfo = new DeviceInfo();
 
                     deviceInfo.DeviceType = "工程设备类";
-                    deviceInfo.DeviceCode = yw_gysbxjgc.GCSB_BM;
+                    deviceInfo.DeviceCode = yw_gcsbxjgc.GCSB_BM;
                     // DeviceName is set only when the linked device Id matches GCSB_Id, otherwise
                     // it stays null.
-                    if (yw_gysbtz.Id == yw_gysbxjgc.GCSB_Id)
+                    if (yw_gcsbxx.Id == yw_gcsbxjgc.GCSB_Id)
                     {
-                        deviceInfo.DeviceName = yw_gysbtz.GCSBXX_MC;
+                        deviceInfo.DeviceName = yw_gcsbxx.GCSBXX_MC;
                     }
                     deviceInfo.DeviceInfo1 = string.Empty;
-                    if (!String.IsNullOrEmpty(yw_gysbxjgc.GCSB_BM))
+                    if (!String.IsNullOrEmpty(yw_gcsbxjgc.GCSB_BM))
                     {
-                        deviceInfo.DeviceInfo1 += "设备编码:" + yw_gysbxjgc.GCSB_BM + ";";
+                        deviceInfo.DeviceInfo1 += "设备编码:" + yw_gcsbxjgc.GCSB_BM + ";";
                     }
                     // Checks the navigation name but writes DeviceName, which can be null on an Id
                     // mismatch.
-                    if (!string.IsNullOrEmpty(yw_gysbtz.GCSBXX_MC))
+                    if (!string.IsNullOrEmpty(yw_gcsbxx.GCSBXX_MC))
                     {
                         deviceInfo.DeviceInfo1 += "设备名称:" + deviceInfo.DeviceName + ";";
                     }
-                    if (!string.IsNullOrEmpty(yw_gysbxjgc.GCSB_GGXH))
+                    if (!string.IsNullOrEmpty(yw_gcsbxjgc.GCSB_GGXH))
                     {
-                        deviceInfo.DeviceInfo1 += "设备型号:" + yw_gysbxjgc.GCSB_GGXH + ";";
+                        deviceInfo.DeviceInfo1 += "设备型号:" + yw_gcsbxjgc.GCSB_GGXH + ";";
                     }
 
                     String deviceInfoStr = JsonConvert.SerializeObject(deviceInfo);
@@ -102,39 +102,39 @@ namespace Handler_YH.CreateHandler
                         foreach (var p in xjNR)
                         {
                             //增加巡检项目数据
-                            MesEF.YW_GCSBXJGC_NR yw_gysbjsnr = p as MesEF.YW_GCSBXJGC_NR;
-                            MesEF.JC_ItemType jcType = yw_gysbjsnr.JC_ItemType;
+                            MesEF.YW_GCSBXJGC_NR yw_gcsbxjnr = p as MesEF.YW_GCSBXJGC_NR;
+                            MesEF.JC_ItemType jcType = yw_gcsbxjnr.JC_ItemType;
                             DeviceInfo_Item tempObj = new DeviceInfo_Item();
 
                             // Flags combine in order 班前, 班中, 班后, 交接班, e.g. 班中 and 交接班 give
                             // "班中,交接班"; none true gives 其他.
                             string categoryType = string.Empty;
 
-                            if (yw_gysbjsnr.SFBQJC == true)
+                            if (yw_gcsbxjnr.SFBQJC == true)
                             {
                                 categoryType = "班前";
                             }
-                            if (categoryType != "" && yw_gysbjsnr.SFBZJC == true)
+                            if (categoryType != "" && yw_gcsbxjnr.SFBZJC == true)
                             {
                                 categoryType += ",班中";
                             }
-                            if (categoryType == "" && yw_gysbjsnr.SFBZJC == true)
+                            if (categoryType == "" && yw_gcsbxjnr.SFBZJC == true)
                             {
                                 categoryType = "班中";
                             }
-                            if (categoryType != "" && yw_gysbjsnr.SFBHJC == true)
+                            if (categoryType != "" && yw_gcsbxjnr.SFBHJC == true)
                             {
                                 categoryType += ",班后";
                             }
-                            if (categoryType == "" && yw_gysbjsnr.SFBHJC == true)
+                            if (categoryType == "" && yw_gcsbxjnr.SFBHJC == true)
                             {
                                 categoryType = "班后";
                             }
-                            if (categoryType != "" && yw_gysbjsnr.SFJJBJC == true)
+                            if (categoryType != "" && yw_gcsbxjnr.SFJJBJC == true)
                             {
                                 categoryType += ",交接班";
                             }
-                            if (categoryType == "" && yw_gysbjsnr.SFJJBJC == true)
+                            if (categoryType == "" && yw_gcsbxjnr.SFJJBJC == true)
                             {
                                 categoryType = "交接班";
                             }
@@ -144,22 +144,22 @@ namespace Handler_YH.CreateHandler
                                 categoryType = "其他";
                             }
                             tempObj.CategoryType = categoryType;
-                            tempObj.SourceId = yw_gysbjsnr.Id;
+                            tempObj.SourceId = yw_gcsbxjnr.Id;
 
                             
                             // Items without a type are sent as "dx".
-                            if (yw_gysbjsnr.JC_ItemType == null)
+                            if (yw_gcsbxjnr.JC_ItemType == null)
                             {
                                 tempObj.ItemType = "dx";
                             }
                             else
                             {
-                                tempObj.ItemType = yw_gysbjsnr.JC_ItemType.Remarks;
+                                tempObj.ItemType = yw_gcsbxjnr.JC_ItemType.Remarks;
                             }                           
                             // Patrol items have no limits or standard; JCNR fills both name and
                             // method, and the description is fixed to "检查".
-                            tempObj.ItemName = yw_gysbjsnr.JCNR;
-                            tempObj.ItemMethod = yw_gysbjsnr.JCNR;
+                            tempObj.ItemName = yw_gcsbxjnr.JCNR;
+                            tempObj.ItemMethod = yw_gcsbxjnr.JCNR;
                             tempObj.ItemDesc = "检查";
                             deviceInfoItemList.Add(tempObj);
                         }
