@@ -63,7 +63,6 @@ namespace Handler_YH.CreateHandler
                         djNR = allDatas[typeof(YW_GCSBJSDJGC_NR)];
                     }
 
-                    DBHelper dbh = ((IDictionary<string, object>)Context.Context)["dbh"] as DBHelper;
                     // Only the first plan in the batch is sent; any further plans in allDatas are
                     // ignored.
                     YW_GCSBJSDJGC yw_gcsbjsdjgc = gcsbj[0] as YW_GCSBJSDJGC;
@@ -156,9 +155,6 @@ namespace Handler_YH.CreateHandler
                             tempObj.CategoryType = categoryType;
                             tempObj.SourceId = yw_gcsbjsnr.Id;                            
 
-                            JC_ItemType jcItemType = yw_gcsbjsnr.JC_ItemType;
-                            JC_DJJXLX  jcDJJXLX = yw_gcsbjsnr.JC_DJJXLX;
-
                             // A missing item type falls back to "dx"; otherwise the type's Remarks
                             // is sent as is.
                             if (yw_gcsbjsnr.JC_ItemType == null)
@@ -215,7 +211,6 @@ namespace Handler_YH.CreateHandler
                 }
                 catch (Exception ex)
                 {
-                    Exception exs = ex;
                 }
             }
             return true;

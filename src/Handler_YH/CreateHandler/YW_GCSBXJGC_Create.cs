@@ -58,7 +58,6 @@ namespace Handler_YH.CreateHandler
                         xjNR = allDatas[typeof(YW_GCSBXJGC_NR)];
                     }
 
-                    DBHelper dbh = ((IDictionary<string, object>)Context.Context)["dbh"] as DBHelper;
                     // Only the first plan in the batch is sent.
                     YW_GCSBXJGC yw_gcsbxjgc = gcsbj[0] as YW_GCSBXJGC;
                     YW_GCSBXX yw_gcsbxx = yw_gcsbxjgc.YW_GCSBXX;
@@ -103,7 +102,6 @@ namespace Handler_YH.CreateHandler
                         {
                             //增加巡检项目数据
                             MesEF.YW_GCSBXJGC_NR yw_gcsbxjnr = p as MesEF.YW_GCSBXJGC_NR;
-                            MesEF.JC_ItemType jcType = yw_gcsbxjnr.JC_ItemType;
                             DeviceInfo_Item tempObj = new DeviceInfo_Item();
 
                             // Flags combine in order 班前, 班中, 班后, 交接班, e.g. 班中 and 交接班 give
@@ -183,7 +181,6 @@ namespace Handler_YH.CreateHandler
                 }
                 catch (Exception ex)
                 {
-                    Exception exs = ex;
                 }
             }
             return true;

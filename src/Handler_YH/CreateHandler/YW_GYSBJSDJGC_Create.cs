@@ -59,7 +59,6 @@ namespace Handler_YH.CreateHandler
                         djNR = allDatas[typeof(YW_GYSBJSDJGC_NR)];
                     }
 
-                    DBHelper dbh = ((IDictionary<string, object>)Context.Context)["dbh"] as DBHelper;
                     // Only the first plan of the batch is sent.
                     YW_GYSBJSDJGC yw_gysbjsdjgc = gysbj[0] as YW_GYSBJSDJGC;
                     YW_GYSBTZ yw_gysbtz = yw_gysbjsdjgc.YW_GYSBTZ;
@@ -195,7 +194,6 @@ namespace Handler_YH.CreateHandler
                 }
                 catch (Exception ex)
                 {
-                    Exception exs = ex;
                 }
             }
             return true;

@@ -58,8 +58,6 @@ namespace Handler_YH.CreateHandler
                         gysbxjgc_nr_list=allDatas[typeof(YW_GYSBXJGC_NR)];
                     }
                       
-                    DBHelper dbh = this.Context.Context["dbh"] as DBHelper;
-
                     // Only the first YW_GYSBXJGC record is sent; any others in the same batch are
                     // ignored.
                     YW_GYSBXJGC gysbxjgc = gysbxjgc_list[0] as YW_GYSBXJGC;
@@ -103,10 +101,8 @@ namespace Handler_YH.CreateHandler
                         // result will throw on the next line.
                         foreach(object ob in gysbxjgc_nr_list){
                              YW_GYSBXJGC_NR gysbxjgc_nr = ob as YW_GYSBXJGC_NR;
-                             JC_ItemType type_ = gysbxjgc_nr.JC_ItemType;
                             DeviceInfo_Item item = new DeviceInfo_Item();
                             string CategoryType = string.Empty;//巡检类型
-                            string CategoryType1 = string.Empty;//点检类型
                             // Builds a comma list in a fixed order: 班前, 班中, 班后, 交接班. For example,
                             // only the 班中 and 交接班 flags set gives "班中,交接班". Each pair of checks
                             // chooses between starting the list and appending with a comma.

@@ -146,7 +146,6 @@ namespace Handler_YH.UpdateHandler
 
 
                         mItem.SourceId = item.Id;
-                        JC_DJJXLX djjJC_DJJXLX = item.JC_DJJXLX;
                         // "dx" is used when the item has no linked type.
                         if (item.JC_ItemType == null)
                             mItem.ItemType = "dx";

@@ -143,7 +143,6 @@ namespace Handler_YH.UpdateHandler
 
                         mItem.SourceId = item.Id;
 
-                        JC_ItemType JC_ItemType = item.JC_ItemType;
                         // "dx" is used when no item type is linked.
                         if (item.JC_ItemType == null)
                             mItem.ItemType = "dx";
