@@ -142,38 +142,37 @@ namespace Handler_YH.UpdateHandler
                     foreach (MesEF.YW_GYSBJSDJGC_NR item in yw_NRs)
                     {
                         DeviceInfo_Item deviceInfo_Item = new DeviceInfo_Item();
-                        MesEF.YW_GYSBJSDJGC_NR p_sbjsdjgc_nr = item;
 
                         // Builds the shift list in a fixed order: 班前, 班中, 班后, 交接班, joined with
                         // commas. For example, pre-shift plus post-shift flags give "班前,班后". A
                         // leading comma is never added.
                         string ShiJian = string.Empty;
                         string XianZhi = string.Empty;
-                        if (p_sbjsdjgc_nr.SFBQJC == true)
+                        if (item.SFBQJC == true)
                         {
                             ShiJian = "班前";
                         }
-                        if (ShiJian != "" && (p_sbjsdjgc_nr.SFBZJC == true))
+                        if (ShiJian != "" && (item.SFBZJC == true))
                         {
                             ShiJian += ",班中";
                         }
-                        if ((ShiJian == "" && (p_sbjsdjgc_nr.SFBZJC == true)))
+                        if ((ShiJian == "" && (item.SFBZJC == true)))
                         {
                             ShiJian = "班中";
                         }
-                        if (ShiJian != "" && (p_sbjsdjgc_nr.SFBHJC == true))
+                        if (ShiJian != "" && (item.SFBHJC == true))
                         {
                             ShiJian += ",班后";
                         }
-                        if ((ShiJian == "" && (p_sbjsdjgc_nr.SFBHJC == true)))
+                        if ((ShiJian == "" && (item.SFBHJC == true)))
                         {
                             ShiJian = "班后";
                         }
-                        if (ShiJian != "" && (p_sbjsdjgc_nr.SFJJBJC == true))
+                        if (ShiJian != "" && (item.SFJJBJC == true))
                         {
                             ShiJian += ",交接班";
                         }
-                        if ((ShiJian == "" && (p_sbjsdjgc_nr.SFJJBJC == true)))
+                        if ((ShiJian == "" && (item.SFJJBJC == true)))
                         {
                             ShiJian = "交接班";
                         }
@@ -185,35 +184,35 @@ namespace Handler_YH.UpdateHandler
                         }
 
                         deviceInfo_Item.CategoryType = ShiJian;
-                        deviceInfo_Item.SourceId = p_sbjsdjgc_nr.Id;
+                        deviceInfo_Item.SourceId = item.Id;
 
                         // An item with no linked item type is sent as type "dx".
-                        if(p_sbjsdjgc_nr.JC_ItemType == null)
+                        if(item.JC_ItemType == null)
                         {
                             deviceInfo_Item.ItemType = "dx";
                         }
                         else
                         {
-                            deviceInfo_Item.ItemType = p_sbjsdjgc_nr.JC_ItemType.Remarks;
+                            deviceInfo_Item.ItemType = item.JC_ItemType.Remarks;
                         }
                        
-                        if (p_sbjsdjgc_nr.JC_DJJXLX != null)
+                        if (item.JC_DJJXLX != null)
                         {
-                            deviceInfo_Item.ItemName = p_sbjsdjgc_nr.JC_DJJXLX.DJJXLX_MC;
+                            deviceInfo_Item.ItemName = item.JC_DJJXLX.DJJXLX_MC;
                         }
                         // The limits are appended after the reference standard. For example, CKBZ
                         // "正常", SX "5" and XX "1" give "正常;上限:5;下限:1;".
-                        if (!string.IsNullOrEmpty(p_sbjsdjgc_nr.SX))
+                        if (!string.IsNullOrEmpty(item.SX))
                         {
-                            XianZhi += ";上限:" + p_sbjsdjgc_nr.SX + ";";
+                            XianZhi += ";上限:" + item.SX + ";";
 
                         }
-                        if (!string.IsNullOrEmpty(p_sbjsdjgc_nr.XX))
+                        if (!string.IsNullOrEmpty(item.XX))
                         {
-                            XianZhi += "下限:" + p_sbjsdjgc_nr.XX + ";";
+                            XianZhi += "下限:" + item.XX + ";";
                         }
-                        deviceInfo_Item.ItemMethod = p_sbjsdjgc_nr.CKBZ + XianZhi;
-                        deviceInfo_Item.ItemDesc = p_sbjsdjgc_nr.SBXJYD;
+                        deviceInfo_Item.ItemMethod = item.CKBZ + XianZhi;
+                        deviceInfo_Item.ItemDesc = item.SBXJYD;
 
                         deviceInfo_Items.Add(deviceInfo_Item);
                     }

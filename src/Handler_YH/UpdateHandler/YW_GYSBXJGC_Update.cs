@@ -126,37 +126,36 @@ namespace Handler_YH.UpdateHandler
                     foreach (MesEF.YW_GYSBXJGC_NR item in yw_SBXJs)
                     {
                         DeviceInfo_Item deviceInfo_Item = new DeviceInfo_Item();
-                        MesEF.YW_GYSBXJGC_NR p_sbjsdjgc_nr = item;
 
                         // Same shift rule as spot checks: the order is 班前, 班中, 班后, 交接班,
                         // comma-joined, with 其他 when no flag is set.
                         string ShiJian = string.Empty;
                         string XianZhi = string.Empty;
-                        if (p_sbjsdjgc_nr.SFBQJC == true)
+                        if (item.SFBQJC == true)
                         {
                             ShiJian = "班前";
                         }
-                        if (ShiJian != "" && (p_sbjsdjgc_nr.SFBZJC == true))
+                        if (ShiJian != "" && (item.SFBZJC == true))
                         {
                             ShiJian += ",班中";
                         }
-                        if ((ShiJian == "" && (p_sbjsdjgc_nr.SFBZJC == true)))
+                        if ((ShiJian == "" && (item.SFBZJC == true)))
                         {
                             ShiJian = "班中";
                         }
-                        if (ShiJian != "" && (p_sbjsdjgc_nr.SFBHJC == true))
+                        if (ShiJian != "" && (item.SFBHJC == true))
                         {
                             ShiJian += ",班后";
                         }
-                        if ((ShiJian == "" && (p_sbjsdjgc_nr.SFBHJC == true)))
+                        if ((ShiJian == "" && (item.SFBHJC == true)))
                         {
                             ShiJian = "班后";
                         }
-                        if (ShiJian != "" && (p_sbjsdjgc_nr.SFJJBJC == true))
+                        if (ShiJian != "" && (item.SFJJBJC == true))
                         {
                             ShiJian += ",交接班";
                         }
-                        if ((ShiJian == "" && (p_sbjsdjgc_nr.SFJJBJC == true)))
+                        if ((ShiJian == "" && (item.SFJJBJC == true)))
                         {
                             ShiJian = "交接班";
                         }
@@ -166,21 +165,21 @@ namespace Handler_YH.UpdateHandler
                         }
 
                         deviceInfo_Item.CategoryType = ShiJian;
-                        deviceInfo_Item.SourceId = p_sbjsdjgc_nr.Id;
+                        deviceInfo_Item.SourceId = item.Id;
 
-                        if (p_sbjsdjgc_nr.JC_ItemType == null)
+                        if (item.JC_ItemType == null)
                         {
                             deviceInfo_Item.ItemType = "dx";
                         }
                         else
                         {
-                            deviceInfo_Item.ItemType = p_sbjsdjgc_nr.JC_ItemType.Remarks;
+                            deviceInfo_Item.ItemType = item.JC_ItemType.Remarks;
                         }
 
                         // Patrol items carry fixed name and description text. The check content is
                         // the only per-item detail sent.
                         deviceInfo_Item.ItemName = "观察";
-                        deviceInfo_Item.ItemMethod = p_sbjsdjgc_nr.JCNR;
+                        deviceInfo_Item.ItemMethod = item.JCNR;
                         deviceInfo_Item.ItemDesc = "观察";
 
                         deviceInfo_Items.Add(deviceInfo_Item);
