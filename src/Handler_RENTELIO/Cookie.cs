@@ -1,5 +1,4 @@
 using System;
-using System.Web.Security;
 using System.Web;
 
 namespace Handler_RENTELIO
